@@ -25,8 +25,7 @@ uint16_t *StrFormatByteSizeW(int64_t qdw, uint16_t *pszBuf, uint32_t cch)
     for (n = 0; text[n] && n + 1 < cch; n++) pszBuf[n] = (uint16_t)text[n];
     pszBuf[n] = 0;
     uint16_t *copy = malloc((n + 1) * sizeof *copy);
-    memcpy(copy, pszBuf, n * sizeof *copy);
-    copy[n] = 0;
+    memcpy(copy, pszBuf, (n + 1) * sizeof *copy);
     return copy;
 }
 
