@@ -9,7 +9,10 @@ namespace BITS
         /// The size is formatted into pszBuf, and the same text is returned as a string.
         /// </summary>
         [DllImport("shlwapi.dll", EntryPoint = "StrFormatByteSizeW", CharSet = CharSet.Unicode)]
-        extern public static string StrFormatByteSizeW(long qdw, StringBuilder pszBuf, uint uiBufSize);
+        extern static nint FormatByteSize(long qdw, StringBuilder pszBuf, uint uiBufSize);
+
+        public static string StrFormatByteSizeW(long qdw, StringBuilder pszBuf, uint uiBufSize)
+        { FormatByteSize(qdw, pszBuf, uiBufSize); return pszBuf.ToString(); }
 
 
         /// <summary>

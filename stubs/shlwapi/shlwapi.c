@@ -2,11 +2,10 @@
 #include <math.h>
 #include <stdint.h>
 #include <stdio.h>
-#include <stdlib.h>
 #include <string.h>
 
 /* The size as "N bytes", or in KB to EB cut down to three significant digits, written into
-   pszBuf as UTF-16; a malloc'd copy is returned, since the caller frees it with free(). */
+   pszBuf as UTF-16; pszBuf is returned. */
 uint16_t *StrFormatByteSizeW(int64_t qdw, uint16_t *pszBuf, uint32_t cch)
 {
     static const char *units[] = { "KB", "MB", "GB", "TB", "PB", "EB" };
@@ -24,9 +23,7 @@ uint16_t *StrFormatByteSizeW(int64_t qdw, uint16_t *pszBuf, uint32_t cch)
     }
     for (n = 0; text[n] && n + 1 < cch; n++) pszBuf[n] = (uint16_t)text[n];
     pszBuf[n] = 0;
-    uint16_t *copy = malloc((n + 1) * sizeof *copy);
-    memcpy(copy, pszBuf, (n + 1) * sizeof *copy);
-    return copy;
+    return pszBuf;
 }
 
 /* Whole seconds as " H hr M min S sec" from the first non-zero part, keeping at most `digits`
