@@ -34,7 +34,6 @@ namespace BITS
         void AddSample()
         {
             JobProgress progress = job.Progress;
-            JobState state = job.State;
 
             JobTimes times = job.Times;
 
