@@ -23,7 +23,7 @@ namespace BITS
         public LinearInterp(Job job)
         {
             this.job = job;
-            job.Parent.OnModfication += new EventHandler<JobModificationEventArgs>(OnModfication);
+            job.Parent.OnModfication += OnModfication;
         }
 
         void OnModfication(object sender, JobModificationEventArgs e)
@@ -101,7 +101,7 @@ namespace BITS
 
                 // Zero or UInt64.MaxValue means the total size is not known yet, so no estimate is
                 // given.
-                if (progress.BytesTotal == 0 || progress.BytesTotal == UInt64.MaxValue || !(job.CanCancel))
+                if (progress.BytesTotal == 0 || progress.BytesTotal == UInt64.MaxValue || !job.CanCancel)
                 { return "N/A"; }
 
                 ulong bytes = progress.BytesTotal - progress.BytesTransferred;
@@ -122,7 +122,7 @@ namespace BITS
                         avgSpeed += interp[idx].Value / interp[idx].Key;
                     }
 
-                    avgSpeed /= (double)interp.Count;
+                    avgSpeed /= interp.Count;
                 }
                 else
                 {
@@ -134,7 +134,7 @@ namespace BITS
                     TimeSpan time = times.ModificationTime - times.CreationTime;
                     double seconds = time.TotalSeconds;
 
-                    avgSpeed = (double)progress.BytesTransferred / seconds;
+                    avgSpeed = progress.BytesTransferred / seconds;
                 }
 
                 // With 1000 bytes left at 31.25 bytes/s, remaining is 32 s, passed on as 32000 ms.
