@@ -131,10 +131,7 @@ namespace BITS
                     if (progress.BytesTransferred == 0)
                     { return String.Empty; }
 
-                    TimeSpan time = times.ModificationTime - times.CreationTime;
-                    double seconds = time.TotalSeconds;
-
-                    avgSpeed = progress.BytesTransferred / seconds;
+                    avgSpeed = progress.BytesTransferred / (times.ModificationTime - times.CreationTime).TotalSeconds;
                 }
 
                 // With 1000 bytes left at 31.25 bytes/s, remaining is 32 s, passed on as 32000 ms.
